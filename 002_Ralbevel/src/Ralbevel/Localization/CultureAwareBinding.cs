@@ -1,0 +1,26 @@
+using System.Globalization;
+using System.Windows.Data;
+
+namespace Ralbevel.Localization
+{
+    /// <summary>
+    /// ConverterCulture is fixed when the binding is created, so later culture changes do not reach
+    /// it.
+    /// </summary>
+    public class CultureAwareBinding : Binding
+    {
+        public CultureAwareBinding()
+
+            : base()
+        {
+            this.ConverterCulture = CultureInfo.CurrentUICulture;
+        }
+
+        public CultureAwareBinding(string path)
+            : base(path)
+        {
+            this.ConverterCulture = CultureInfo.CurrentCulture;
+        }
+    }
+
+}
