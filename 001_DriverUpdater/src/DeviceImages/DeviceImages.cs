@@ -1,13 +1,9 @@
-using SyreFen.Log;
-using SyreFen.Log.Interface;
 using EMCommon;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Media;
-using SyreFen.Client;
-using SyreFen.Managers;
 
 namespace DeviceImages
 {
