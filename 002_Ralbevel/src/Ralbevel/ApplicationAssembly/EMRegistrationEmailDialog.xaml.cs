@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
+using static Ralbevel.ApplicationAssembly.SyreFenAssembly;
 
 namespace Ralbevel.ApplicationAssembly
 {
