@@ -186,7 +186,7 @@ namespace DriverUpdater
 
 
             // The main window is created here instead of through a StartupUri.
-            MainWindow.getInstance(true);
+            DriverUpdater.MainWindow.getInstance(true);
         }
 
         /// <summary>

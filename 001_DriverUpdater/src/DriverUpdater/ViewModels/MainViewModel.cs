@@ -1,7 +1,6 @@
 using Ralbevel;
 using Ralbevel.ApplicationAssembly;
 using Ralbevel.ApplicationUtils;
-using Ralbevel.Helper;
 using Ralbevel.InternetUtils;
 using Ralbevel.Localization;
 using Ralbevel.Mvvm;
@@ -1326,7 +1325,7 @@ namespace DriverUpdater.ViewModels
             get
             {
                 RegSys4 reg = SyreFenAssembly.Instance.GetRegSys4();
-                bool registered = (reg.AppState != RegSys4.ApplicationState.CommercialUnregisteredDemoTrial);
+                bool registered = (reg.AppState != RegSys4.ApplicationState.FREE_DEMO);
                 return registered ? Visibility.Visible : Visibility.Collapsed;
             }
         }

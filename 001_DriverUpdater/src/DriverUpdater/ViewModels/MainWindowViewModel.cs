@@ -9,11 +9,10 @@ using System.Windows.Data;
 using System.Windows.Controls;
 
 using Ralbevel.ApplicationAssembly;
-using Ralbevel.Utils;
 using Ralbevel.Localization;
 using Ralbevel.Mvvm;
 
-using SyreFen = SyreFen.Utils;
+using SyreFenUtils = SyreFen.Utils;
 
 namespace DriverUpdater.ViewModels {
 	/// <summary>
@@ -35,6 +34,7 @@ namespace DriverUpdater.ViewModels {
 				//Manage if a view is replaced in the ViewModel lifecycle (not in the models collection life cycle) because of the CacheViews property variation or new view selection
 				this.Views.CurrentChanging += new CurrentChangingEventHandler(ViewsCurrentChanging);
 				this.Views.CurrentChanged += new EventHandler(ViewsCurrentChanged);
+				UpdateView((this.Views.CurrentItem as ViewViewModel).Name);
 				TranslationManager.Instance.LanguageChanged += new EventHandler(Instance_LanguageChanged);
 			}
 		}
@@ -94,14 +94,14 @@ namespace DriverUpdater.ViewModels {
 		/// Initializes the collection of possible views
 		/// </summary>
 		private void InitializeViews() {
-			Type[] viewTypes = SyreFen.WPFHelpers.GetTypesInNamespace(Assembly.GetExecutingAssembly(), Assembly.GetExecutingAssembly().GetName().Name + ".Views");
+			Type[] viewTypes = SyreFenUtils.WPFHelpers.GetTypesInNamespace(Assembly.GetExecutingAssembly(), Assembly.GetExecutingAssembly().GetName().Name + ".Views");
 			this.viewsSource = new ObservableCollection<ViewViewModel>();
 			this.viewsSource.Add(new ViewViewModel() { Name = "MainView" });
 			this.viewsSource.Add(new ViewViewModel() { Name = "BackupView" });
 			this.viewsSource.Add(new ViewViewModel() { Name = "RestoreView" });
 			this.viewsSource.Add(new ViewViewModel() { Name = "SettingsView" });
 			// The purchase page is listed only while the copy is not registered.
-			if(SyreFenAssembly.Instance.GetRegSys4().AppState != Ralbevel.Registration.RegSys4.RegSys4.ApplicationState.Registered) {
+			if(SyreFenAssembly.Instance.GetRegSys4().AppState != Ralbevel.Registration.RegSys4.RegSys4.ApplicationState.FULL) {
 				this.viewsSource.Add(new ViewViewModel() { Name = "BuyView" });
 			}
 			
