@@ -129,6 +129,47 @@ namespace DriverUpdater.Tests
         }
     }
 
+    [Collection("HostData")]
+    public class RestoreTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "du-restore-" + Guid.NewGuid().ToString("N"));
+
+        public RestoreTests()
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "devices.xml"), "<Devices>" + DriverXmlTests.DeviceXml + "</Devices>");
+            Environment.SetEnvironmentVariable("DRIVERUPDATER_HOST_DATA", folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("DRIVERUPDATER_HOST_DATA", null);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task BackupAtStoredPathRestoresOldDriver()
+        {
+            var backups = Directory.CreateDirectory(Path.Combine(folder, "backups")).FullName;
+            var driver = DriverXmlTests.Scanned();
+            Assert.Equal(0, await driver.BackupDriver(backups, false));
+            // The path MainViewModel stores for a new backup, and later deletes and restores from.
+            var stored = Path.Combine(backups, Ralbevel.ApplicationUtils.AppHelper.Instance.RemoveInvalidFileNameChars($"{driver.Manufacturer}_{driver.Name}_{driver.Version}.zip"));
+            Assert.True(File.Exists(stored));
+
+            var packageFolder = Directory.CreateDirectory(Path.Combine(folder, "pkg")).FullName;
+            File.WriteAllText(Path.Combine(packageFolder, "net.inf"), "[Version]\r\nDriverVer=06/21/2024,2.0.0.0\r\n");
+            DriverInstaller.InstallPackage(driver.DevInst, packageFolder);
+
+            DriverInstaller.InstallPackage(driver.DevInst, stored);
+
+            var device = XDocument.Load(Path.Combine(folder, "devices.xml")).Root.Element("Driver");
+            Assert.Equal("1.0.0.0", device.Element("Version").Value);
+            Assert.Equal(new DateTime(2019, 1, 1), DateTime.Parse(device.Element("DriverDate").Value));
+            Assert.Throws<ArgumentException>(() => DriverInstaller.InstallPackage("PCI\\UNKNOWN\\0", stored));
+        }
+    }
+
     public class NextScheduledScanTests
     {
         // Wednesday, 15 May 2024

@@ -140,5 +140,15 @@ namespace DriverUpdater.Tests
             command.Execute("yes");
             Assert.Equal("yes", executed);
         }
+
+        [Fact]
+        public void LicenseVisibiltyRaisesItsOwnName()
+        {
+            var license = new SyreFen.ViewModels.LicenseViewModel();
+            var raised = new List<string>();
+            license.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            license.Visibilty = true;
+            Assert.Contains(nameof(license.Visibilty), raised);
+        }
     }
 }

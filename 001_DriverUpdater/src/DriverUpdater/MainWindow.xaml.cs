@@ -238,9 +238,6 @@ namespace DriverUpdater
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            // Unsubscribe
-            NetworkStatus.AvailabilityChanged -= NetworkAvailabilityChanged;
-
             // When CloseAppOnExit is false, closing is cancelled and the window only hides, so the
             // process keeps running in the tray.
             if (!Properties.Settings.Default.CloseAppOnExit)
@@ -251,6 +248,8 @@ namespace DriverUpdater
                 return;
             }
 
+            // Unsubscribe
+            NetworkStatus.AvailabilityChanged -= NetworkAvailabilityChanged;
             base.OnClosing(e);
 
             // Shutdown ends the application even if other windows are still open.
@@ -352,10 +351,11 @@ namespace DriverUpdater
         #region << Loaded and KeyDown >>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // Without a valid registration the window closes before any scan starts.
+            // Without a valid registration the program ends before any scan starts, whatever
+            // CloseAppOnExit says.
             if (!appAssembly.CheckRegistration())
             {
-                this.Close();
+                System.Windows.Application.Current.Shutdown();
                 return;
             }
 
@@ -370,6 +370,7 @@ namespace DriverUpdater
                 if (result == true)
                 {
                     this.Close();
+                    return;
                 }
             }
 
@@ -558,15 +559,6 @@ namespace DriverUpdater
                             tempModalPresenter.ModalContentHidden -= handlerModalContentHidden;
                         };
                         tempModalPresenter.ModalContentHidden += handlerModalContentHidden;
-                        //When last view closese and parent view appears
-                        tempModalPresenter.ModalContentHidden += (s, e1) =>
-                        {
-                            if (((ModalContentPresenter)s).ModalResult == expectedResult)
-                            {
-                                delegateAction.DynamicInvoke();
-                            }
-                            ;
-                        };
                     }
                 }
                 catch (Exception ex)

@@ -147,9 +147,8 @@ namespace DriverUpdater.ViewModels
                 emRegSys.OnDriverSearchStopEvent += new Ralbevel.Registration.RegSys4.RegSys4.DriverSearchStopEventHandler(EmRegSys_OnDriverSearchStopEvent);
             }
 
-            // Drivers, the device class images and the excluded list share one try block. Any
-            // exception, such as a ClassGuid that is not a valid Guid, silently skips everything
-            // after it in this block.
+            // Drivers and the device class images share one try block. Any exception, such as a
+            // ClassGuid that is not a valid Guid, silently skips everything after it in this block.
             try
             {
                 string strXMLFileName = Path.Combine(AppHelper.Instance.CommonApplicationDataPath, "Drivers.xml");
@@ -166,9 +165,15 @@ namespace DriverUpdater.ViewModels
                 // update all drive images
                 foreach (var driver in Drivers)
                     driver.Image = DeviceImages.DeviceImages.Instance.GetClassImage(new Guid(driver.ClassGuid));
+            }
+            catch (Exception)
+            {
+            }
 
+            try
+            {
                 // initial exclude drivers
-                strXMLFileName = Path.Combine(AppHelper.Instance.CommonApplicationDataPath, "ExcludedDrivers.xml");
+                string strXMLFileName = Path.Combine(AppHelper.Instance.CommonApplicationDataPath, "ExcludedDrivers.xml");
                 if (File.Exists(strXMLFileName))
                 {
                     using (StreamReader strmRdr = new StreamReader(strXMLFileName))
@@ -291,9 +296,9 @@ namespace DriverUpdater.ViewModels
             Messenger.Instance.Register<Driver>(this, "ExludeDriver", p => ExludeDriver(p));
             Messenger.Instance.Register<Driver>(this, "OutdatedDriversCount", p => OnPropertyChanged("OutdatedDriversCount"));
             Messenger.Instance.Register<Backup>(this, "REMOVE_BACKUP", p => DeleteBackupPackage(p));
-            Messenger.Instance.Register<Backup>(this, "REBOOT", p =>
+            Messenger.Instance.Register<MainViewModel>(this, "REBOOT", p =>
             {
-                AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Information, 5020, $"Reboot was triggerd after installed {p.BackupFilename}");
+                AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Information, 5020, $"Reboot was triggerd after installing drivers");
                 System.Diagnostics.ProcessStartInfo Info = new System.Diagnostics.ProcessStartInfo
                 {
                     Arguments = "/C ping 127.0.0.1 -n 2 && \"shutdown.exe -r -t 5\"",
@@ -923,13 +928,12 @@ namespace DriverUpdater.ViewModels
                             {
                                 ++count;
 
-                                // The stored file name is the sanitized
-                                // "Manufacturer_Name_Version.zip" without a folder. The
-                                // constructor's rebuild stores full paths instead.
+                                // The stored file name is the full path of the sanitized
+                                // "Manufacturer_Name_Version.zip", as in the constructor's rebuild.
                                 Backups.Add(new Backup()
                                 {
                                     BackupDateTaken = DateTime.Now,
-                                    BackupFilename = AppHelper.Instance.RemoveInvalidFileNameChars($"{driver.Manufacturer}_{driver.Name}_{driver.Version}.zip"),
+                                    BackupFilename = Path.Combine(Settings.Default.DriversBackupFolder, AppHelper.Instance.RemoveInvalidFileNameChars($"{driver.Manufacturer}_{driver.Name}_{driver.Version}.zip")),
                                     DriverInfFilename = driver.DriverInfFilename,
                                     DriverInfSection = driver.DriverSectionName,
                                     Name = driver.Name,
@@ -946,9 +950,10 @@ namespace DriverUpdater.ViewModels
                             }
                             else
                             {
-                                // Any other result leaves the driver ticked, so it is included
-                                // again in a selective run.
+                                // Any other result counts as a failure and leaves the driver
+                                // ticked, so it is included again in a selective run.
                                 driver.SelectedForBackup = true;
+                                ++nBackupErrors;
                             }
                         }
                         catch (Exception e)
@@ -1027,14 +1032,14 @@ namespace DriverUpdater.ViewModels
             {
                 if (backup.SelectedForRestore)
                 {
-                    // Each restore step runs on a thread-pool thread and only clears
-                    // SelectedForRestore. A result of 0 or more counts as restored.
+                    // Each restore step runs on a thread-pool thread, installs the backup and
+                    // clears SelectedForRestore. A result of 0 or more counts as restored.
                     int res = await Task.Run(() =>
                     {
                         DateTime tstart = DateTime.Now;
                         try
                         {
-
+                            DriverInstaller.InstallPackage(backup.DevInst, backup.BackupFilename);
                             backup.SelectedForRestore = false;
                             return 0;
                         }
@@ -1160,6 +1165,7 @@ namespace DriverUpdater.ViewModels
             try
             {
                 IsScanning = true;
+                driversTemp.Clear();
                 DeviceCount = e.DeviceCount;
             }
             catch (Exception)

@@ -70,11 +70,11 @@ namespace SyreFen.Utils
             double tempValue;
             if (value != null && double.TryParse(value.ToString(), out tempValue))
             {
-                convertedValues[3] =  MathHelpers.ValueInTickFrequencyAndRange(slider.Minimum, slider.Maximum, slider.TickFrequency, tempValue);
+                convertedValues[3] =  MathHelpers.ValueInTickFrequencyAndRange(tempValue, slider.Minimum, slider.Maximum, slider.TickFrequency);
             }
             else
             { 
-                convertedValues[3] = MathHelpers.ValueInTickFrequencyAndRange(slider.Minimum, slider.Maximum, slider.TickFrequency, slider.Value);
+                convertedValues[3] = MathHelpers.ValueInTickFrequencyAndRange(slider.Value, slider.Minimum, slider.Maximum, slider.TickFrequency);
             }
 
             return convertedValues;

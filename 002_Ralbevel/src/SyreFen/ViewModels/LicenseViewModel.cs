@@ -172,7 +172,7 @@ namespace SyreFen.ViewModels
             set
             {
                 _visibility = value;
-                OnPropertyChanged("Visibility");
+                OnPropertyChanged("Visibilty");
             }
         }
 
