@@ -127,25 +127,6 @@ namespace DriverUpdater.Tests
             Assert.Equal(new DateTime(2024, 6, 21), DateTime.Parse(device.Element("DriverDate").Value));
             Assert.Equal("net.inf", device.Element("DriverInfFilename").Value);
         }
-    }
-
-    [Collection("HostData")]
-    public class RestoreTests : IDisposable
-    {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "du-restore-" + Guid.NewGuid().ToString("N"));
-
-        public RestoreTests()
-        {
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "devices.xml"), "<Devices>" + DriverXmlTests.DeviceXml + "</Devices>");
-            Environment.SetEnvironmentVariable("DRIVERUPDATER_HOST_DATA", folder);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("DRIVERUPDATER_HOST_DATA", null);
-            Directory.Delete(folder, true);
-        }
 
         [Fact]
         public async Task BackupAtStoredPathRestoresOldDriver()

@@ -1,33 +1,13 @@
 using System;
-using System.Windows.Input;
 
 namespace Ralbevel.Mvvm
 {
-    public class DelegateCommand : ICommand
+    /// <summary>The same command over two delegates as RelayCommand, under the name the program's view models use.</summary>
+    public class DelegateCommand : RelayCommand
     {
-        private readonly Action<object> execute;
-        private readonly Predicate<object> canExecute;
-
         public DelegateCommand(Action<object> execute, Predicate<object> canExecute)
+            : base(execute, canExecute)
         {
-            this.execute = execute;
-            this.canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return canExecute(parameter);
-        }
-
-        public void Execute(object parameter)
-        {
-            execute(parameter);
         }
     }
 }
