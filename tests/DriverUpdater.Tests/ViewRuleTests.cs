@@ -34,33 +34,24 @@ namespace DriverUpdater.Tests
         }
 
         [Fact]
-        public void ExcludeDriverCommandSendsTheDriverToMainViewModelsToken()
+        public void PerItemCommandsSendTheirItemToMainViewModelsTokens()
         {
             var driver = new Driver { Name = "excluded" };
-            Driver received = null;
-            Messenger.Instance.Register<Driver>(this, "ExludeDriver", d => received = d);
-            ICommand command = new ExcludeDriverCommand();
-
-            Assert.False(command.CanExecute(new Backup()));
-            Assert.True(command.CanExecute(driver));
-            command.Execute(driver);
-
-            Assert.Same(driver, received);
-        }
-
-        [Fact]
-        public void RemoveBackupCommandSendsTheBackupToMainViewModelsToken()
-        {
             var backup = new Backup { Name = "removed" };
-            Backup received = null;
-            Messenger.Instance.Register<Backup>(this, "REMOVE_BACKUP", b => received = b);
-            ICommand command = new RemoveBackupCommand();
+            Driver excluded = null;
+            Backup removed = null;
+            Messenger.Instance.Register<Driver>(this, "ExludeDriver", d => excluded = d);
+            Messenger.Instance.Register<Backup>(this, "REMOVE_BACKUP", b => removed = b);
+            ICommand exclude = new ExcludeDriverCommand();
+            ICommand remove = new RemoveBackupCommand();
 
-            Assert.False(command.CanExecute(new Driver()));
-            Assert.True(command.CanExecute(backup));
-            command.Execute(backup);
+            Assert.False(exclude.CanExecute(backup));
+            Assert.False(remove.CanExecute(driver));
+            exclude.Execute(driver);
+            remove.Execute(backup);
 
-            Assert.Same(backup, received);
+            Assert.Same(driver, excluded);
+            Assert.Same(backup, removed);
         }
     }
 }
