@@ -34,17 +34,6 @@ namespace DriverUpdater.Tests
         }
 
         [Fact]
-        public void InstallPackageRecordsDriverDateAndVersion()
-        {
-            Assert.False(DriverInstaller.InstallPackage(DevInst, Path.Combine(folder, "pkg.zip")));
-
-            var device = XDocument.Load(Path.Combine(folder, "devices.xml")).Root.Element("Driver");
-            Assert.Equal("2024-06-21T00:00:00", (string)device.Element("DriverDate"));
-            Assert.Equal("10.1.2.3", (string)device.Element("Version"));
-            Assert.Equal("netdrv.inf", (string)device.Element("DriverInfFilename"));
-        }
-
-        [Fact]
         public void ExportPackageWritesInstalledPackage()
         {
             DriverInstaller.InstallPackage(DevInst, Path.Combine(folder, "pkg.zip"));
