@@ -4,7 +4,8 @@ using System.Windows.Media;
 
 namespace Ralbevel.Controls
 {
-    /// <summary>Shows its content and, while IsModal is true, ModalContent over it, blocking the content.</summary>
+    /// <summary>Shows its content and, while IsModal is true, ModalContent over it, blocking the content.
+    /// Showing it clears ModalResult to None.</summary>
     public class ModalContentPresenter : ContentControl
     {
         public static readonly DependencyProperty ModalContentProperty =
@@ -14,7 +15,9 @@ namespace Ralbevel.Controls
             DependencyProperty.Register(nameof(IsModal), typeof(bool), typeof(ModalContentPresenter),
                 new PropertyMetadata(false, (d, e) =>
                 {
-                    if (!(bool)e.NewValue)
+                    if ((bool)e.NewValue)
+                        d.SetValue(ModalResultProperty, MessageBoxResult.None);
+                    else
                         ((ModalContentPresenter)d).RaiseEvent(new RoutedEventArgs(ModalContentHiddenEvent, d));
                 }));
 
@@ -26,6 +29,7 @@ namespace Ralbevel.Controls
 
         static ModalContentPresenter()
         {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ModalContentPresenter), new FrameworkPropertyMetadata(typeof(ModalContentPresenter)));
             var main = new FrameworkElementFactory(typeof(ContentPresenter), "main");
             var modal = new FrameworkElementFactory(typeof(ContentPresenter));
             modal.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ModalContentProperty));

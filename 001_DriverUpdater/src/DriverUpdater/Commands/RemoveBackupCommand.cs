@@ -10,7 +10,11 @@ namespace DriverUpdater.Commands
     /// </summary>
     public class RemoveBackupCommand : ICommand
     {
-        event EventHandler ICommand.CanExecuteChanged { add { } remove { } }
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter) => parameter is Backup;
 

@@ -1,6 +1,8 @@
 using Ralbevel.Controls;
 using Ralbevel.Localization;
+using System;
 using System.Drawing;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -10,14 +12,14 @@ namespace DriverUpdater.UserControls
 {
     /// <summary>
     /// Message overlay for MainWindow's ModalContentPresenter: a button sets the presenter's
-    /// ModalResult and hides the overlay.
+    /// ModalResult and hides the overlay. A &lt;LineBreak/&gt; in the text, in any of its spellings, is a line break.
     /// </summary>
     public partial class MessageView : UserControl
     {
         public MessageView(string text, MessageBoxButton buttons, MessageBoxImage image)
         {
             InitializeComponent();
-            txtMessage.Text = text;
+            txtMessage.Text = Regex.Replace(text, @"\s*<LineBreak\s*/?>\s*", Environment.NewLine);
             btnOk.Content = TranslationManager.Instance.GetString("IDS_DLG_T0_OK");
             btnCancel.Content = TranslationManager.Instance.GetString("IDS_DLG_T0_CANCEL");
             btnOk.Visibility = buttons == MessageBoxButton.OK || buttons == MessageBoxButton.OKCancel ? Visibility.Visible : Visibility.Collapsed;
