@@ -2,6 +2,7 @@ using DriverUpdateHelper;
 using DriverUpdater.Models;
 using DriverUpdater.Properties;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.Compression;
@@ -118,9 +119,17 @@ namespace DriverUpdater.Tests
             Settings.Default.DriversDownloadFolder = Directory.CreateDirectory(Path.Combine(folder, "downloads")).FullName;
             var driver = DriverXmlTests.Scanned();
             driver.ServerDriverVersion = "2.0.0.0";
+            driver.ServerDriverDate = new DateTime(2024, 6, 21);
+            driver.DriverState = Driver.evDriverState.CriticalOutdatedDriver;
             driver.ServerDriverManufacturerDownloadURL = new Uri(zipPath).AbsoluteUri;
+            var changed = new List<string>();
+            driver.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             Assert.False(await driver.UpdateDriver());
+            Assert.Equal(new DateTime(2024, 6, 21), driver.DriverDate);
+            Assert.Equal("2.0.0.0", driver.Version);
+            Assert.Equal(Driver.evDriverState.UpdatedDriver, driver.DriverState);
+            Assert.Equal(new[] { "DriverDate", "Version", "DriverState" }, changed);
 
             var device = XDocument.Load(Path.Combine(folder, "devices.xml")).Root.Element("Driver");
             Assert.Equal("2.0.0.0", device.Element("Version").Value);

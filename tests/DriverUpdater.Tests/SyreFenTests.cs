@@ -35,6 +35,13 @@ namespace DriverUpdater.Tests
         }
 
         [Fact]
+        public void GacVersionOfANameThatCannotBeLoadedIsZero()
+        {
+            Assert.Equal(new Version(0, 0, 0, 0), AppHelper.GetGACVersion(""));
+            Assert.Equal(new Version(0, 0, 0, 0), AppHelper.GetGACVersion("No.Such.Assembly"));
+        }
+
+        [Fact]
         public void RegistryValueIsTakenFromTheFirstHiveHoldingIt()
         {
             string sub = "Test" + Guid.NewGuid().ToString("N");

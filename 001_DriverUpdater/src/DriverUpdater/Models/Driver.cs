@@ -29,6 +29,8 @@ namespace DriverUpdater.Models
         private string serverDriverVersion;
         private bool selectedForBackup;
         private bool isUpdating;
+        private DateTime driverDate;
+        private string version;
         private object image;
 
         public string Name { get; set; }
@@ -36,8 +38,8 @@ namespace DriverUpdater.Models
         public string ClassName { get; set; }
         public string ClassGuid { get; set; }
         public string DevInst { get; set; }
-        public DateTime DriverDate { get; set; }
-        public string Version { get; set; }
+        public DateTime DriverDate { get => driverDate; set => Set(ref driverDate, value); }
+        public string Version { get => version; set => Set(ref version, value); }
         public string DriverInfFilename { get; set; }
         public string DriverSectionName { get; set; }
         public evDriverState DriverState { get => driverState; set => Set(ref driverState, value); }
@@ -97,7 +99,8 @@ namespace DriverUpdater.Models
 
         /// <summary>
         /// Downloads the package the server named (ServerDriverManufacturerDownloadURL) into DriversDownloadFolder
-        /// and installs it for the device. Returns whether a reboot is required; throws on failure.
+        /// and installs it for the device; the driver then has the server's date and version and is up to date.
+        /// Returns whether a reboot is required; throws on failure.
         /// </summary>
         public async Task<bool> UpdateDriver()
         {
@@ -105,7 +108,11 @@ namespace DriverUpdater.Models
                 AppHelper.Instance.RemoveInvalidFileNameChars($"{Manufacturer}_{Name}_{ServerDriverVersion}.zip"));
             if (!await DriverDownloader.Create(Name, ServerDriverManufacturerDownloadURL, localPath).DownloadAsync())
                 throw new IOException($"Download of {ServerDriverManufacturerDownloadURL} failed.");
-            return await Task.Run(() => DriverInstaller.InstallPackage(DevInst, localPath));
+            bool rebootRequired = await Task.Run(() => DriverInstaller.InstallPackage(DevInst, localPath));
+            DriverDate = ServerDriverDate;
+            Version = ServerDriverVersion;
+            DriverState = evDriverState.UpdatedDriver;
+            return rebootRequired;
         }
     }
 }

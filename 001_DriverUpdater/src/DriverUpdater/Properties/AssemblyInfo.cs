@@ -2,6 +2,6 @@ using System.Reflection;
 using System.Resources;
 using Ralbevel.ApplicationUtils;
 
-[assembly: AssemblyTrademark("Ralbevel")]
+[assembly: AssemblyTrademark("http://www.ralbevel.example")]
 [assembly: NeutralResourcesLanguage("en-US")]
 [assembly: AssemblyEMRegSysVersionAttribute(EMREGSYSMODEL.EMRegSysModelVersion4)]

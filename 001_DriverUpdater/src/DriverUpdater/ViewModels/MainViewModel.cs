@@ -344,9 +344,9 @@ namespace DriverUpdater.ViewModels
             }
 
             DateTime dtNow = DateTime.Now;
-            // The default is one day back, so it normally fails the "after last run" test below
-            // unless LastSchedulerRun is even older.
-            DateTime dtStartDate = DateTime.Now.AddDays(-1);
+            // The default is DateTime.MaxValue, which never passes the "now is past the start" test
+            // below, so a day that the schedule doesn't name never prompts.
+            DateTime dtStartDate = DateTime.MaxValue;
             switch (Settings.Default.SchedulerType)
             {
                 case 2: // start daily
@@ -418,7 +418,7 @@ namespace DriverUpdater.ViewModels
                     else
                     {
                         int nDay = 0;
-                        // A single value that fails to parse means the schedule never triggers.
+                        // A single value that fails to parse keeps the default start, so the schedule never triggers.
                         if(int.TryParse(Settings.Default.RunSchedulerOnMonthDays, out nDay))
                         {
                             if (dtNow.Day == nDay)

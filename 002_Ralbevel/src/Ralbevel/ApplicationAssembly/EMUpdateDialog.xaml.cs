@@ -63,8 +63,7 @@ namespace Ralbevel.ApplicationAssembly
             this.changelog = changelog;
 
             string currentVersion = GetCurrentVersion();
-            Version server, current;
-            bool newer = Version.TryParse(version, out server) && Version.TryParse(currentVersion, out current) && server > current;
+            bool newer = SyreFenAssembly.Instance.VersionCheck(currentVersion, version);
 
             if (string.IsNullOrEmpty(version))
             {

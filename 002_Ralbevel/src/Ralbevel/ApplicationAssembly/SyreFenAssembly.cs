@@ -728,7 +728,7 @@ namespace Ralbevel.ApplicationAssembly
             return false;
         }
 
-        private bool VersionCheck(string currentversion, string serverversion)
+        internal bool VersionCheck(string currentversion, string serverversion)
         {
             bool result = false;
 

@@ -120,23 +120,23 @@ namespace Ralbevel.ApplicationUtils
             {
                 return Assembly.ReflectionOnlyLoad(assemblyName).GetName().Version;
             }
-            catch (IOException)
+            catch (Exception)
             {
                 return new Version(0, 0, 0, 0);
             }
         }
 
         /// <summary>
-        /// Opens the help file "topic.chm" beside the program; when localized, "topic.culture.chm"
+        /// Opens the help file "topic.html" beside the program; when localized, "topic.culture.html"
         /// is preferred if it is there.
         /// </summary>
         public void CallHelp(object owner, string topic, bool localized = true)
         {
             string folder = Path.GetDirectoryName(productAssembly.Location);
-            string file = Path.Combine(folder, $"{topic}.{CultureInfo.CurrentUICulture.Name}.chm");
+            string file = Path.Combine(folder, $"{topic}.{CultureInfo.CurrentUICulture.Name}.html");
             if (!localized || !File.Exists(file))
             {
-                file = Path.Combine(folder, topic + ".chm");
+                file = Path.Combine(folder, topic + ".html");
             }
             Tracer.TraceEvent(TraceEventType.Information, 0, $"Opening help {file}");
             Process.Start(file);
