@@ -12,14 +12,14 @@ namespace DriverUpdater.UserControls
 {
     /// <summary>
     /// Message overlay for MainWindow's ModalContentPresenter: a button sets the presenter's
-    /// ModalResult and hides the overlay. A &lt;LineBreak/&gt; in the text, in any of its spellings, is a line break.
+    /// ModalResult and hides the overlay.
     /// </summary>
     public partial class MessageView : UserControl
     {
         public MessageView(string text, MessageBoxButton buttons, MessageBoxImage image)
         {
             InitializeComponent();
-            txtMessage.Text = Regex.Replace(text, @"\s*<LineBreak\s*/?>\s*", Environment.NewLine);
+            txtMessage.Text = WithLineBreaks(text);
             btnOk.Content = TranslationManager.Instance.GetString("IDS_DLG_T0_OK");
             btnCancel.Content = TranslationManager.Instance.GetString("IDS_DLG_T0_CANCEL");
             btnOk.Visibility = buttons == MessageBoxButton.OK || buttons == MessageBoxButton.OKCancel ? Visibility.Visible : Visibility.Collapsed;
@@ -40,6 +40,9 @@ namespace DriverUpdater.UserControls
                 imgIcon.Visibility = Visibility.Collapsed;
             }
         }
+
+        /// <summary>The text with each &lt;LineBreak/&gt; in it, in any of its spellings, as a line break.</summary>
+        internal static string WithLineBreaks(string text) => Regex.Replace(text, @"\s*<LineBreak\s*/?>\s*", Environment.NewLine);
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {

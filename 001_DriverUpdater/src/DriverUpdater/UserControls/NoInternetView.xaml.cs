@@ -1,5 +1,4 @@
 using Ralbevel.Localization;
-using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -18,7 +17,7 @@ namespace DriverUpdater.UserControls
 
         private void NoInternetView_Loaded(object sender, RoutedEventArgs e)
         {
-            txtNoConnection.Text = TranslationManager.Instance.GetString("IDS_MSG_T0_WAITING_NO_INTERNET_CONNECTION").Replace("<LineBreak />", Environment.NewLine);
+            txtNoConnection.Text = MessageView.WithLineBreaks(TranslationManager.Instance.GetString("IDS_MSG_T0_WAITING_NO_INTERNET_CONNECTION"));
             txtWaiting.Text = TranslationManager.Instance.GetString("IDS_MSG_T0_WAITING_FOR_INTERNET_CONNECTION");
         }
     }
