@@ -60,6 +60,7 @@ namespace DriverUpdater
                 this.Show();
                 this.WindowState = WindowState.Normal;
             };
+            System.Windows.Application.Current.Exit += delegate { ni.Dispose(); };
             NetworkStatus.AvailabilityChanged += NetworkAvailabilityChanged;
  
             // When the window is created while offline, the shared no-network view covers it
@@ -300,11 +301,8 @@ namespace DriverUpdater
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            // The close button does nothing unless CloseAppOnExit is set.
-            if (Properties.Settings.Default.CloseAppOnExit)
-            {
-                Close();
-            }
+            // OnClosing decides by CloseAppOnExit whether the window closes or hides to the tray.
+            Close();
         }
 
         private void btnNormalize_Click(object sender, RoutedEventArgs e)

@@ -301,7 +301,7 @@ namespace DriverUpdater.ViewModels
                 AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Information, 5020, $"Reboot was triggerd after installing drivers");
                 System.Diagnostics.ProcessStartInfo Info = new System.Diagnostics.ProcessStartInfo
                 {
-                    Arguments = "/C ping 127.0.0.1 -n 2 && \"shutdown.exe -r -t 5\"",
+                    Arguments = "/C ping 127.0.0.1 -n 2 && shutdown.exe -r -t 5",
                     WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden,
                     CreateNoWindow = true,
                     FileName = "cmd.exe"
@@ -603,10 +603,9 @@ namespace DriverUpdater.ViewModels
                 {
                     AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Information, App.GetLine(829), $"Installing driver {driver.Name} (ID:{driver.DriverID})");
                     driver.IsUpdating = true;
-                    // Blocks until the network reports available, polling every 300 ms. Because
-                    // this runs on the calling thread before the await, the UI does not respond
-                    // while waiting.
-                    while (!NetworkStatus.IsAvailable) { System.Threading.Thread.Sleep(300); }
+                    // Waits until the network reports available, polling every 300 ms without
+                    // blocking the UI.
+                    while (!NetworkStatus.IsAvailable) { await Task.Delay(300); }
                     try
                     {
                         // A result of 0 means a new backup was made and -1 means one already

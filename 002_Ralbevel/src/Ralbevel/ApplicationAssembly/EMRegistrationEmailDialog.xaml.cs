@@ -54,7 +54,7 @@ namespace Ralbevel.ApplicationAssembly
             MessageBoxImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/SyreFen;component/EMAssemblyDialogs/Images/btn_letter_blue.png"));
 
             // Looked up in LocalMachine first, then CurrentUser. When null or empty, the dialog
-            // shows the caller's message and sends its request to a null URL.
+            // shows the caller's message and its request fails like a network error.
             sRegisterEmailForFreeSerialKey = AppHelper.Instance.GetRegistryString("", "RegisterEmailForFreeSerialURL", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
             // EM_ADD: 20210202 - Hervorhebung um gratis Serial zu bekommen (17368)
             String sRegisterEmailForFreeSerialType = AppHelper.Instance.GetRegistryString("", "RegisterEmailForFreeSerialType", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
@@ -184,7 +184,7 @@ namespace Ralbevel.ApplicationAssembly
                 return;
             }
             
-            string url = sRegisterEmailForFreeSerialKey;
+            string url = sRegisterEmailForFreeSerialKey ?? string.Empty;
             Regex txtRegEx = new Regex(@"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z", RegexOptions.IgnoreCase);
             // checking email address correctness
             if (txtEmail.Text == null || txtEmail.Text.Length == 0 || txtRegEx.IsMatch(txtEmail.Text) == false)

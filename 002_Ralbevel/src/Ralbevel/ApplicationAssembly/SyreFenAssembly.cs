@@ -107,11 +107,11 @@ namespace Ralbevel.ApplicationAssembly
         /////////////////////////////////////////////////
         public SyreFenAssembly(System.Windows.Window owner, int demoDays, int trialDays)
         {
-            // A second construction shuts the WPF application down but still finishes initializing
-            // this object. Shutdown only queues the exit, so execution continues here.
+            // A second construction shuts the WPF application down, where there is one, but still
+            // finishes initializing this object. Shutdown only queues the exit, so execution continues here.
             if (SyreFenAssembly._instance != null)
             {
-                System.Windows.Application.Current.Shutdown();
+                System.Windows.Application.Current?.Shutdown();
             }
             else
             {
@@ -154,7 +154,7 @@ namespace Ralbevel.ApplicationAssembly
             else
             {
                 System.Windows.MessageBox.Show("Please add AssemblyEMRegSysVersionAttribute to the AssemblyInfo.cs\n\nExample:\n[assembly: AssemblyEMRegSysVersionAttribute( EMREGSYSMODEL.EMRegSysModelVersion4)]", "Coding Error", System.Windows.MessageBoxButton.OK, MessageBoxImage.Hand);
-                System.Windows.Application.Current.Shutdown();
+                System.Windows.Application.Current?.Shutdown();
             }
 
             // Exactly one of assemblyRegSys4 and assemblyRegSys is set. Members that dereference

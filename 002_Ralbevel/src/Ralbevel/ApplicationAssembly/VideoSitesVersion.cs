@@ -8,7 +8,7 @@ namespace Ralbevel.ApplicationAssembly
     {
         #region private
 
-        private string sUpdateIniUrl = "http://updates.vendor.example/software/videosites.ini";
+        private string sUpdateIniUrl = "https://updates.vendor.example/software/videosites.ini";
         private string sUpdateIniID = "videosites_1";
         private string sAssemblyname = "HDX4VideoSites, Version=1.0.8.124, Culture=neutral, PublicKeyToken=b33f3752cf2ac3e6";
         private string sFilename = "HDX4VideoSites.dll";

@@ -13,7 +13,7 @@ namespace Ralbevel.Localization
 
             : base()
         {
-            this.ConverterCulture = CultureInfo.CurrentUICulture;
+            this.ConverterCulture = CultureInfo.CurrentCulture;
         }
 
         public CultureAwareBinding(string path)

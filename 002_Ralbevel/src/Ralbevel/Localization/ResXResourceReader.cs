@@ -157,14 +157,16 @@ namespace Ralbevel.Localization
                             if (currentProcess.ProcessName.Contains(".vshost"))
                             {
                                 string processPath = GetProcessFilepath(currentProcess.Id);
-                                _assemblyProbingPaths.Add(Path.GetDirectoryName(processPath));
+                                if (processPath != null)
+                                    _assemblyProbingPaths.Add(Path.GetDirectoryName(processPath));
                             }
                         }
                         catch { }
                     }
 
                     // The probing list is static and replaced on every call, so the resolver uses
-                    // the paths of the most recently built reader.
+                    // the paths of the most recently built reader. It is subscribed once.
+                    AppDomain.CurrentDomain.AssemblyResolve -= OnAssemblyResolve;
                     AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
                     return;
                 }
@@ -182,8 +184,7 @@ namespace Ralbevel.Localization
 
                 // Library resources load first. A duplicate name in one file makes ToDictionary
                 // throw, and a data element without a value element throws too.
-                Stream resxStream = Application.GetResourceStream(new Uri(@"pack://application:,,,/SyreFen;component/" + filePath)).Stream;
-
+                using (Stream resxStream = Application.GetResourceStream(new Uri(@"pack://application:,,,/SyreFen;component/" + filePath))?.Stream)
                 if (resxStream == null)
                     throw new Exception(string.Format("Missing culture {0} in SyreFen resources!", culture.Name));
                 else
@@ -192,8 +193,7 @@ namespace Ralbevel.Localization
 
                 // Application resources load second and overwrite library values with the same
                 // name.
-                Stream resxStream2 = Application.GetResourceStream(new Uri(@"pack://application:,,,/" + filePath)).Stream;
-
+                using (Stream resxStream2 = Application.GetResourceStream(new Uri(@"pack://application:,,,/" + filePath))?.Stream)
                 if (resxStream2 == null)
                     throw new Exception(string.Format("Missing culture {0} in App resources!", culture.Name));
                 else

@@ -156,7 +156,7 @@ namespace Ralbevel.Localization
                 }
                 else if (culture.Name.Length < 5 && resources.Count > 0)
                 {
-                    return resources.Values.GetEnumerator() as ResourceSet;
+                    return resources.Values.Cast<ResourceSet>().First();
                 }
 
                 // Returns null when nothing is cached under this name, for example when

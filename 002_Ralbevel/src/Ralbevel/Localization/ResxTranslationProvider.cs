@@ -67,7 +67,8 @@ namespace Ralbevel.Localization
                     _languages.Add(languages.First());
 
                     // As available in generated resources file
-                    foreach (System.Collections.DictionaryEntry s in new System.Resources.ResourceReader(System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetEntryAssembly().GetName().Name + ".g.resources")))
+                    using (var resourceReader = new System.Resources.ResourceReader(System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetEntryAssembly().GetName().Name + ".g.resources")))
+                    foreach (System.Collections.DictionaryEntry s in resourceReader)
                     {
                         // Further languages come from compiled resource names that end in a
                         // culture code and resx, for example resources.de-de.resx gives de-de.

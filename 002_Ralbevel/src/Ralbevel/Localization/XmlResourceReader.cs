@@ -134,7 +134,7 @@ namespace Ralbevel.Localization
                         if (resources.ContainsKey(elementName) == false)
                         {
                             if (element.Value.StartsWith("##### ") == true)
-                                missingResources.Add(elementName, element.Value);
+                                missingResources[elementName] = element.Value;
                             else
                                 resources.Add(elementName, element.Value);
                         }

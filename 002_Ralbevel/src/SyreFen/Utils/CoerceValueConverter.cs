@@ -63,18 +63,18 @@ namespace SyreFen.Utils
             // at least four target types.
             object[] convertedValues = new object[targetTypes.Count()];
 
-            convertedValues[0] = slider.Minimum;
-            convertedValues[1] = slider.Maximum;
-            convertedValues[2] = slider.TickFrequency;
+            convertedValues[1] = slider.Minimum;
+            convertedValues[2] = slider.Maximum;
+            convertedValues[3] = slider.TickFrequency;
 
             double tempValue;
             if (value != null && double.TryParse(value.ToString(), out tempValue))
             {
-                convertedValues[3] =  MathHelpers.ValueInTickFrequencyAndRange(tempValue, slider.Minimum, slider.Maximum, slider.TickFrequency);
+                convertedValues[0] =  MathHelpers.ValueInTickFrequencyAndRange(tempValue, slider.Minimum, slider.Maximum, slider.TickFrequency);
             }
             else
             { 
-                convertedValues[3] = MathHelpers.ValueInTickFrequencyAndRange(slider.Value, slider.Minimum, slider.Maximum, slider.TickFrequency);
+                convertedValues[0] = MathHelpers.ValueInTickFrequencyAndRange(slider.Value, slider.Minimum, slider.Maximum, slider.TickFrequency);
             }
 
             return convertedValues;

@@ -11,7 +11,8 @@ namespace SyreFen.Utils
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string lFormat = "{0}";
+            // Without a parameter the empty format gives the value's default text.
+            string lFormat = "";
             string lReturnValue = "";
 
             if (parameter != null)

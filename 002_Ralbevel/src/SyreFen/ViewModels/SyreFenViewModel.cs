@@ -43,7 +43,8 @@ namespace SyreFen.ViewModels
                 {
                     lock (m_lock) // thread safety
                     {
-                        _SyreFenViewModel = new SyreFenViewModel();
+                        if (_SyreFenViewModel == null)
+                            _SyreFenViewModel = new SyreFenViewModel();
                     }
                 }
                 return _SyreFenViewModel;
