@@ -16,10 +16,10 @@ namespace DriverUpdateHelper
                 DriverDownloader[] active = null;
 
                 LinkedList<DriverDownloader> matching = new LinkedList<DriverDownloader>();
-                uint fetched = 1;
+                uint requested = 1;
                 uint count = 0;
                 bits.IBackgroundCopyJob job;
-                jobs.Next(fetched, out job, ref count);
+                jobs.Next(requested, out job, ref count);
                 // Next is asked for one job per call and count reports how many came back, so zero
                 // ends the loop before an unfilled job is used.
                 if (count > 0) do
@@ -31,7 +31,7 @@ namespace DriverUpdateHelper
                         if (displayName.StartsWith("DriverDownloadJob | "))
                             matching.AddLast(new DriverDownloader(job));
                         count = 0;
-                        jobs.Next(fetched, out job, ref count);
+                        jobs.Next(requested, out job, ref count);
                     } while (count > 0);
 
                 // With no matching jobs this returns an empty array, not null.

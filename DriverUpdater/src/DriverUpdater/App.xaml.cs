@@ -26,7 +26,7 @@ namespace DriverUpdater
         /// <param name="e"></param>
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            EMExceptionReporter x = new EMExceptionReporter(e.ExceptionObject as Exception);
+            new EMExceptionReporter(e.ExceptionObject as Exception);
         }
 
         [STAThread]
@@ -65,7 +65,7 @@ namespace DriverUpdater
             }
             catch (Exception ex)
             {
-                EMExceptionReporter x = new EMExceptionReporter(ex);
+                new EMExceptionReporter(ex);
             }
         }
         /// <summary>
@@ -80,7 +80,7 @@ namespace DriverUpdater
             // Version check: a new build starts with default settings, so a stored
             // ApplicationVersion that differs from the running assembly version means values must
             // be pulled forward from the previous install.
-            object o = DriverUpdater.Properties.Settings.Default.GetPreviousVersion("ApplicationVersion");
+            DriverUpdater.Properties.Settings.Default.GetPreviousVersion("ApplicationVersion");
             // Fix Settings after new software install 
             if (DriverUpdater.Properties.Settings.Default.ApplicationVersion != version.ToString())
             {

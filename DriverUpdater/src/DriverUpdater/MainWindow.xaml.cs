@@ -227,11 +227,11 @@ namespace DriverUpdater
             // the parts marked for wide layouts. At 920 and above they are shown.
             if (availableSize.Width < 920)
             {
-                ((MainViewModel)((ViewModelLocator)this.DataContext).MainViewModel).SmallUIVisibility = System.Windows.Visibility.Collapsed;
+                ((ViewModelLocator)this.DataContext).MainViewModel.SmallUIVisibility = System.Windows.Visibility.Collapsed;
             }
             else
             {
-                ((MainViewModel)((ViewModelLocator)this.DataContext).MainViewModel).SmallUIVisibility = System.Windows.Visibility.Visible;
+                ((ViewModelLocator)this.DataContext).MainViewModel.SmallUIVisibility = System.Windows.Visibility.Visible;
             }
             return base.MeasureOverride(availableSize);
 
@@ -260,7 +260,7 @@ namespace DriverUpdater
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            ((MainViewModel)((ViewModelLocator)this.DataContext).MainViewModel).Save();
+            ((ViewModelLocator)this.DataContext).MainViewModel.Save();
             System.Windows.Application.Current.Shutdown();
         }
 
@@ -359,7 +359,7 @@ namespace DriverUpdater
 
             appAssembly.CheckUpgradeNotifier();
 
-            if ((bool)Properties.Settings.Default.CheckForUpdates)
+            if (Properties.Settings.Default.CheckForUpdates)
             {
 
                 // Start the check for a program update. If an update is found, close the window.
@@ -374,7 +374,7 @@ namespace DriverUpdater
 
             // The first driver scan runs at once, then the timer refreshes it periodically. Both
             // are skipped if no view model is present.
-            MainViewModel mainViewModel = (MainViewModel)((ViewModelLocator)this.DataContext).MainViewModel;
+            MainViewModel mainViewModel = ((ViewModelLocator)this.DataContext).MainViewModel;
             if (mainViewModel != null)
             {
                 mainViewModel.ScanDriversCommand.Execute(null);
@@ -435,22 +435,22 @@ namespace DriverUpdater
 
         }
 
-        public void ShowModalOverlay(object overlyControl)
+        public void ShowModalOverlay(object overlayControl)
         {
             try
             {
                 var tempModalPresenter = modalPresenter;
                 //Preserve active View
-                if (modalPresenter.ModalContent != null && overlyControl.GetType() != modalPresenter.ModalContent.GetType())
+                if (modalPresenter.ModalContent != null && overlayControl.GetType() != modalPresenter.ModalContent.GetType())
                 {
-                    AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Verbose, 5510, "ShowModalOverlay: Changed type to = {0} from = {1}", overlyControl.GetType(), modalPresenter.ModalContent.GetType());
+                    AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Verbose, 5510, "ShowModalOverlay: Changed type to = {0} from = {1}", overlayControl.GetType(), modalPresenter.ModalContent.GetType());
                     m_ucActiveView = modalPresenter.ModalContent as UserControl;
                     modalPresenter.IsModal = false;
 
                 }
-                AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Verbose, 5511, "ShowModalOverlay: type={0} ", overlyControl.GetType());
+                AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Verbose, 5511, "ShowModalOverlay: type={0} ", overlayControl.GetType());
 
-                modalPresenter.ModalContent = overlyControl;
+                modalPresenter.ModalContent = overlayControl;
                 modalPresenter.IsModal = true;
 
                 RoutedEventHandler handlerModalContentHidden = null;
@@ -521,7 +521,7 @@ namespace DriverUpdater
             });
         }
 
-        public async Task<bool> ShowMvvmMessageBox(object overlyControl, MessageBoxResult expectedResult = MessageBoxResult.OK,
+        public async Task<bool> ShowMvvmMessageBox(object overlayControl, MessageBoxResult expectedResult = MessageBoxResult.OK,
             Action delegateAction = null)
         {
             // The work runs through the Dispatcher so the presenter is touched only on the UI
@@ -534,7 +534,7 @@ namespace DriverUpdater
                 {
                     // Assign the current modal presenter.
                     var tempModalPresenter = modalPresenter;
-                    modalPresenter.ModalContent = overlyControl;
+                    modalPresenter.ModalContent = overlayControl;
                     modalPresenter.IsModal = true;
                     if (delegateAction != null)//!= null
                                                //if the message box is hidden the method parameter Action is invoked
@@ -568,13 +568,13 @@ namespace DriverUpdater
         }
 
 
-        public void ShowMessageBoxOverlay(object overlyControl, MessageBoxResult expectedResult = MessageBoxResult.OK,
+        public void ShowMessageBoxOverlay(object overlayControl, MessageBoxResult expectedResult = MessageBoxResult.OK,
             Action delegateAction = null)
         {
             try
             {
                 var tempModalPresenter = modalPresenter;
-                modalPresenter.ModalContent = overlyControl;
+                modalPresenter.ModalContent = overlayControl;
                 modalPresenter.IsModal = true;
                 if (delegateAction != null)//!= null
                 {

@@ -49,8 +49,7 @@ namespace DriverUpdater.ViewModels
                 if (Drivers == null)
                     return 0;
 
-                int nOutdatedDriversCount = Drivers.Where(driver => driver.ServerDriverDate > driver.DriverDate).Count();
-                return nOutdatedDriversCount;
+                return Drivers.Where(driver => driver.ServerDriverDate > driver.DriverDate).Count();
             }
             // The setter ignores any value so that a binding can target this property; change
             // notification is raised explicitly wherever the list or the dates change.
@@ -503,7 +502,7 @@ namespace DriverUpdater.ViewModels
             var mainWindow = MainWindow.getInstance(false);
             if (mainWindow != null)
             {
-                MainWindowViewModel vm = (MainWindowViewModel)((ViewModelLocator)mainWindow.DataContext).MainWindowViewModel;
+                MainWindowViewModel vm = ((ViewModelLocator)mainWindow.DataContext).MainWindowViewModel;
                 if (vm != null)
                     vm.ShowView("MainView");
             }
@@ -572,7 +571,7 @@ namespace DriverUpdater.ViewModels
                 var mainWindow = MainWindow.getInstance(false);
                 if (mainWindow != null)
                 {
-                    MainWindowViewModel vm = (MainWindowViewModel)((ViewModelLocator)mainWindow.DataContext).MainWindowViewModel;
+                    MainWindowViewModel vm = ((ViewModelLocator)mainWindow.DataContext).MainWindowViewModel;
                     if (vm != null)
                         vm.ShowView("BuyView");
                 }
@@ -580,7 +579,7 @@ namespace DriverUpdater.ViewModels
             }
 
             // This count is computed but not used by the code below.
-            int nUpdatesAvailable = (int)Drivers.Where(p => p.DriverState > Driver.evDriverState.UpdatedDriver).Count();
+            int nUpdatesAvailable = Drivers.Where(p => p.DriverState > Driver.evDriverState.UpdatedDriver).Count();
 
             int nUpdatesSuccessful = 0;
             int nUpdatesFailed = 0;
@@ -776,30 +775,30 @@ namespace DriverUpdater.ViewModels
                             // A missing optional element throws here and lands in the general
                             // catch. State and date already set above are kept, but later fields
                             // for this driver are skipped.
-                            string sVersion = node["VERSION"].InnerText;
-                            if (!string.IsNullOrWhiteSpace(sVersion))
+                            string sValue = node["VERSION"].InnerText;
+                            if (!string.IsNullOrWhiteSpace(sValue))
                             {
-                                driver.ServerDriverVersion = sVersion;
+                                driver.ServerDriverVersion = sValue;
                             }
-                            sVersion = node["PROVIDER"].InnerText;
-                            if (!string.IsNullOrWhiteSpace(sVersion))
+                            sValue = node["PROVIDER"].InnerText;
+                            if (!string.IsNullOrWhiteSpace(sValue))
                             {
-                                driver.ServerDriverProvider = sVersion;
+                                driver.ServerDriverProvider = sValue;
                             }
-                            sVersion = node["MANUFACTURER_URL"].InnerText;
-                            if (!string.IsNullOrWhiteSpace(sVersion))
+                            sValue = node["MANUFACTURER_URL"].InnerText;
+                            if (!string.IsNullOrWhiteSpace(sValue))
                             {
-                                driver.ServerDriverManufacturerDownloadURL = sVersion;
+                                driver.ServerDriverManufacturerDownloadURL = sValue;
                             }
-                            sVersion = node["ID"].InnerText;
-                            if (!string.IsNullOrWhiteSpace(sVersion))
+                            sValue = node["ID"].InnerText;
+                            if (!string.IsNullOrWhiteSpace(sValue))
                             {
-                                driver.DriverPackageID = sVersion;
+                                driver.DriverPackageID = sValue;
                             }
-                            sVersion = node["DID"].InnerText;
-                            if (!string.IsNullOrWhiteSpace(sVersion))
+                            sValue = node["DID"].InnerText;
+                            if (!string.IsNullOrWhiteSpace(sValue))
                             {
-                                driver.DriverID = sVersion;
+                                driver.DriverID = sValue;
                             }
                         }
                         catch (InvalidOperationException e3)
@@ -1189,11 +1188,11 @@ namespace DriverUpdater.ViewModels
                     return;
 
                 XmlSerializer serializer = new XmlSerializer(typeof(Device));
-                var device = serializer.Deserialize(new StringReader(e.DeviceInfo.ToString())) as Device;
+                var device = serializer.Deserialize(new StringReader(e.DeviceInfo)) as Device;
                 if (device != null)
                 {
                     XmlSerializer serializerDriver = new XmlSerializer(typeof(Driver));
-                    device.ActiveDriver = serializerDriver.Deserialize(new StringReader(e.DeviceInfo.ToString())) as Driver;
+                    device.ActiveDriver = serializerDriver.Deserialize(new StringReader(e.DeviceInfo)) as Driver;
 
                     // set new drivers to updated state because the server do not have informations about thisone eg at DriverBackup
                     device.ActiveDriver.DriverState = Driver.evDriverState.UpdatedDriver;

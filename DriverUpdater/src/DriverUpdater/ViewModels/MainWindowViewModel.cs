@@ -194,7 +194,7 @@ namespace DriverUpdater.ViewModels {
 		public ICommand NavigateToViewCommand {
 			get {
 				if(this.navigateToViewCommand == null) {
-					this.navigateToViewCommand = new DelegateCommand(new Action<object>(this.OnNavigateToViewCommand), new Predicate<object>(this.CanExecuteNavigatToViewCommand));
+					this.navigateToViewCommand = new DelegateCommand(this.OnNavigateToViewCommand, this.CanExecuteNavigatToViewCommand);
 				}
 				return this.navigateToViewCommand;
 			}

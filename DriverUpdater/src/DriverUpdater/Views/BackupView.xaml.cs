@@ -20,7 +20,7 @@ namespace DriverUpdater.Views
         {
             // Items that are not a Driver keep Accepted at its default of true, so they stay
             // listed.
-            if (((e.Item as Driver) is Driver myDriver))
+            if (e.Item is Driver myDriver)
             {
                 // Prevent drivers without an Inf filename (for deleting) from displaying.
                 if (string.IsNullOrWhiteSpace(myDriver.DriverInfFilename))

@@ -41,7 +41,7 @@ namespace DriverUpdater.Views {
         private void CollectionViewSource_Filter_UpdatingDrivers(object sender, System.Windows.Data.FilterEventArgs e) {
             DriverUpdater.Models.Driver driverToFilter = e.Item as DriverUpdater.Models.Driver;
             if ((driverToFilter != null)) {
-                if ((driverToFilter.Action > 0)) {
+                if ((driverToFilter.Action > DriverUpdater.Models.Driver.evDriverAction.Undefined)) {
                     e.Accepted = true;
                 }
                 else {
