@@ -800,8 +800,6 @@ namespace Ralbevel.ApplicationAssembly
 
       StreamReader readerEmail;
 
-      string fileContents;
-
       try
       {
         WebClient client = new WebClient();
@@ -811,9 +809,7 @@ namespace Ralbevel.ApplicationAssembly
 
         readerEmail = new StreamReader(client.OpenRead(requestUrl));
 
-        fileContents = readerEmail.ReadToEnd();
-
-        response = fileContents;
+        response = readerEmail.ReadToEnd();
       }
       catch (Exception e)
       {
@@ -1310,10 +1306,10 @@ namespace Ralbevel.ApplicationAssembly
 
             this.txtLICENSEType.Text = TranslationManager.Instance.GetString("IDS_DLG_T0_REGISTRATION_FULLVERSION");
 
-            DateTime? subEndDate = RegSys4.Instance.GetLicenseEndDate();
-            if (subEndDate != null)
+            DateTime? endDate = RegSys4.Instance.GetLicenseEndDate();
+            if (endDate != null)
             {
-              this.txtKeyExpireDate.Text = subEndDate.Value.ToShortDateString();
+              this.txtKeyExpireDate.Text = endDate.Value.ToShortDateString();
             }
             else
             {
@@ -1340,10 +1336,10 @@ namespace Ralbevel.ApplicationAssembly
 
             this.txtLICENSEType.Text = TranslationManager.Instance.GetString("IDS_DLG_T0_REGISTRATION_FULLVERSION");
 
-            DateTime? subEndDate = RegSys4.Instance.GetLicenseEndDate();
-            if (subEndDate != null)
+            DateTime? endDate = RegSys4.Instance.GetLicenseEndDate();
+            if (endDate != null)
             {
-              this.txtKeyExpireDate.Text = subEndDate.Value.ToShortDateString();
+              this.txtKeyExpireDate.Text = endDate.Value.ToShortDateString();
             }
             else
             {

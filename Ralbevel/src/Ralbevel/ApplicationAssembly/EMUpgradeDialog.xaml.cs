@@ -16,7 +16,7 @@ namespace Ralbevel.ApplicationAssembly
         private WindowInteropHelper helper;
 
         public EMUpgradeDialog(IntPtr owner)
-            : this((Window)null)
+            : this(null)
         {
             this.helper = new WindowInteropHelper(this);
             this.helper.Owner = owner;

@@ -673,13 +673,13 @@ namespace Ralbevel.ApplicationAssembly
                 XElement xmldocUpdateInfoXML = XElement.Parse(updateInfoXML);
                 // XPathSelectElement is relative to the parsed root, so "UpdateInfo" must be a
                 // child of the root element, not the root itself.
-                XElement xmlChellengeRequest = System.Xml.XPath.Extensions.XPathSelectElement(xmldocUpdateInfoXML, "UpdateInfo");
-                if (xmlChellengeRequest != null)
+                XElement xmlUpdateInfo = System.Xml.XPath.Extensions.XPathSelectElement(xmldocUpdateInfoXML, "UpdateInfo");
+                if (xmlUpdateInfo != null)
                 {
-                    serverversion = xmlChellengeRequest.Element("Version") != null ? xmlChellengeRequest.Element("Version").Value : "";
-                    serverlink = xmlChellengeRequest.Element("Url").Value != null ? xmlChellengeRequest.Element("Url").Value : "";
-                    serverchangelog = xmlChellengeRequest.Element("ChangeLogUrl").Value != null ? xmlChellengeRequest.Element("ChangeLogUrl").Value : "";
-                    serverUpgradeCode = xmlChellengeRequest.Element("UpgradeCode").Value != null ? xmlChellengeRequest.Element("UpgradeCode").Value : "";
+                    serverversion = xmlUpdateInfo.Element("Version") != null ? xmlUpdateInfo.Element("Version").Value : "";
+                    serverlink = xmlUpdateInfo.Element("Url").Value != null ? xmlUpdateInfo.Element("Url").Value : "";
+                    serverchangelog = xmlUpdateInfo.Element("ChangeLogUrl").Value != null ? xmlUpdateInfo.Element("ChangeLogUrl").Value : "";
+                    serverUpgradeCode = xmlUpdateInfo.Element("UpgradeCode").Value != null ? xmlUpdateInfo.Element("UpgradeCode").Value : "";
                 }
             }
             catch
@@ -1252,12 +1252,12 @@ namespace Ralbevel.ApplicationAssembly
                             // several overloads makes GetMethod throw an ambiguity exception. The
                             // argument array always holds exactly one string, so the target method
                             // must take a single string parameter.
-                            retObj = (object)this.assemblyRegSys4.GetType().GetMethod(sMethod).Invoke(this.assemblyRegSys4, new object[] { sParameter });
+                            retObj = this.assemblyRegSys4.GetType().GetMethod(sMethod).Invoke(this.assemblyRegSys4, new object[] { sParameter });
 
                         }
                         else
                         {
-                            retObj = (object)this.assemblyRegSys.GetType().GetMethod(sMethod).Invoke(this.assemblyRegSys, new object[] { sParameter });
+                            retObj = this.assemblyRegSys.GetType().GetMethod(sMethod).Invoke(this.assemblyRegSys, new object[] { sParameter });
                         }
                         
                         if (retObj != null)
@@ -1466,7 +1466,7 @@ namespace Ralbevel.ApplicationAssembly
                 return;
             }
 
-            var task = await
+            await
                  Task.Run(() =>
                  {
                      return this.assemblyRegSys4.GetLocalDriverInfoAsync();

@@ -58,13 +58,8 @@ namespace Ralbevel.Localization
                 {
                     // The first language is the entry assembly's NeutralResourcesLanguage. If that
                     // attribute is missing, indexing [0] throws IndexOutOfRangeException.
-                    var languages = new[]
-                        {
-                            CultureInfo.CreateSpecificCulture(((NeutralResourcesLanguageAttribute) Assembly.GetEntryAssembly().GetCustomAttributes(typeof (NeutralResourcesLanguageAttribute), false)[0]).CultureName),
-                        };
-
                     // First add the default resources language
-                    _languages.Add(languages.First());
+                    _languages.Add(CultureInfo.CreateSpecificCulture(((NeutralResourcesLanguageAttribute) Assembly.GetEntryAssembly().GetCustomAttributes(typeof (NeutralResourcesLanguageAttribute), false)[0]).CultureName));
 
                     // As available in generated resources file
                     using (var resourceReader = new System.Resources.ResourceReader(System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetEntryAssembly().GetName().Name + ".g.resources")))

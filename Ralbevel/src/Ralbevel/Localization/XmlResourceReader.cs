@@ -71,12 +71,12 @@ namespace Ralbevel.Localization
 
             // For example, entry assembly App and culture de-DE give App_de-DE.xml in the
             // Translation folder under the base directory.
-            var assemblyName = string.Format("{0}_{1}.xml", Assembly.GetEntryAssembly().GetName().Name, lang);
+            var languageFileName = string.Format("{0}_{1}.xml", Assembly.GetEntryAssembly().GetName().Name, lang);
 
             #region basic translation
 
             #region even more basic translation -> Resources.xml
-            var filePath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Translation"), assemblyName);
+            var filePath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Translation"), languageFileName);
             // Designer lookup order: the file named by the environment variable, then
             // App_<lang>.xml in TRANSLATIONDIR or C:\Translation, then Resources.xml there. If
             // none exists, nothing is read.
@@ -90,7 +90,7 @@ namespace Ralbevel.Localization
                     if (string.IsNullOrEmpty(path) == true)
                         path = @"C:\Translation";
 
-                    filePath = Path.Combine(path, assemblyName);
+                    filePath = Path.Combine(path, languageFileName);
                     if (File.Exists(filePath) == false)
                     {
                         filePath = Path.Combine(path, TRANSLATION_FILE_NAME);
@@ -150,7 +150,7 @@ namespace Ralbevel.Localization
             // path.
             if (!File.Exists(filePath))
             {
-                var packStreamInfo2 = Application.GetResourceStream(new Uri("pack://application:,,,/translation/" + assemblyName.ToLower()));
+                var packStreamInfo2 = Application.GetResourceStream(new Uri("pack://application:,,,/translation/" + languageFileName.ToLower()));
 
                 if (packStreamInfo2 == null)
                     throw new MissingComponentException(filePath);

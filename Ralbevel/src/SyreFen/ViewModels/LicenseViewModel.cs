@@ -246,7 +246,7 @@ namespace SyreFen.ViewModels
                 {
                     // Created once and reused; the predicate reads BuyLink on every query, so it
                     // follows later changes of the link.
-                    _buyCommand = new RelayCommand(new Action<object>(ExecuteBuyCommand), new Predicate<object>(CanExecuteBuyCommand));
+                    _buyCommand = new RelayCommand(ExecuteBuyCommand, CanExecuteBuyCommand);
                 }
                 return _buyCommand;
             }
@@ -297,7 +297,7 @@ namespace SyreFen.ViewModels
             {
                 if (_infoCommand == null)
                 {
-                    _infoCommand = new RelayCommand(new Action<object>(ExecuteInfoCommand), new Predicate<object>(CanExecuteInfoCommand));
+                    _infoCommand = new RelayCommand(ExecuteInfoCommand, CanExecuteInfoCommand);
                 }
                 return _infoCommand;
             }
